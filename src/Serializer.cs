@@ -144,7 +144,10 @@ namespace JalvoRia.Xlsx
 			}
 			rec.hdr.type = type;		//65：圧縮レコード　66：非圧縮レコード
 
-			Array.Copy(data, rec.data, len);
+			if (len > 0)
+			{
+				Array.Copy(data, rec.data, len);
+			}
 			return AddRecord(rec);
 		}
 
@@ -269,7 +272,7 @@ namespace JalvoRia.Xlsx
 					// Each record is a 12-byte header followed by hdr.len data bytes, in the order
 					// SaveFile(FileStream) wrote them. A header read returning 0 ends the loop at
 					// the end of the decompressed data.
-					while ((rd_size = ds.Read(hdr_buf, 0, 12)) != 0)		//*bufからそのまま読み込む
+					while ((rd_size = ds.ReadAtLeast(hdr_buf, 12, false)) != 0)		//*bufからそのまま読み込む
 					{
 						rd_pos += rd_size;
 
@@ -290,7 +293,7 @@ namespace JalvoRia.Xlsx
 						if (rec.hdr.len > 0)
 						{
 							rec.data = new byte[rec.hdr.len];
-							if ((rd_size = ds.Read(rec.data, 0, rec.hdr.len)) == 0)		//次のパケットをテーブルへ格納
+							if ((rd_size = ds.ReadAtLeast(rec.data, rec.hdr.len, false)) == 0)		//次のパケットをテーブルへ格納
 							{
 								ret = -2;
 								break;
@@ -299,7 +302,7 @@ namespace JalvoRia.Xlsx
 						}
 
 						// Backup copies the data into a new record, so the record built here is
-						// not itself stored. A header with len 0 is stored with no data.
+						// not itself stored. A header with len 0 is stored with an empty data array.
 						Backup(rec.hdr.id, (short)rec.hdr.ext, rec.hdr.len, rec.data, rec.hdr.type);
 
 						if (rd_pos >= size)

@@ -1,0 +1,33 @@
+namespace JalvoRia.Compression.Libs.zlib
+{
+	//! 書庫内ファイルの日時
+	internal struct tm_unz
+	{
+		internal uint tm_sec;
+		internal uint tm_min;
+		internal uint tm_hour;
+		internal uint tm_mday;
+		internal uint tm_mon;
+		internal uint tm_year;
+	}
+
+	//! 書庫内ファイルの情報
+	internal class unz_file_info
+	{
+		internal uint version;
+		internal uint version_needed;
+		internal uint flag;
+		internal uint compression_method;
+		internal uint dosDate;
+		internal uint crc;
+		internal uint compressed_size;
+		internal uint uncompressed_size;
+		internal uint size_filename;
+		internal uint size_file_extra;
+		internal uint size_file_comment;
+		internal uint disk_num_start;
+		internal uint internal_fa;
+		internal uint external_fa;
+		internal tm_unz tmu_date;
+	}
+}
