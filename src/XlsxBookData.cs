@@ -33,6 +33,10 @@ namespace JalvoRia.Xlsx
 		 */
 		internal void SetElementData()
 		{
+			if (baseXlsxZip == null)
+			{
+				return;
+			}
 			foreach (XmlsEntry entry in baseXlsxZip.xmlsEntry)
 			{
 				XlsxXml xml = entry.xlsxXml;
