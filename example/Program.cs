@@ -52,7 +52,7 @@ namespace JalvoRia.Xlsx.Example
 
 				using (FileStream fs = new FileStream(saved.GetFileName(), FileMode.Open))
 				{
-					if (restore.LoadFile(fs, size) != 0)
+					if (restore.LoadFile(fs, (int)fs.Length) != 0)
 					{
 						Console.Error.WriteLine("load failed");
 						return 1;

@@ -258,7 +258,6 @@ namespace JalvoRia.Xlsx
 			// failed load leaves only what was read before the failure.
 			int ret = 0;
 			int rd_size = 0;
-			int rd_pos = 0;
 			byte[] buf = new byte[size];							//圧縮データ
 
 			fileStream.Read(buf, 0, size);
@@ -271,17 +270,15 @@ namespace JalvoRia.Xlsx
 
 					// Each record is a 12-byte header followed by hdr.len data bytes, in the order
 					// SaveFile(FileStream) wrote them. A header read returning 0 ends the loop at
-					// the end of the decompressed data.
+					// the end of the decompressed data; a short header or data read is an error.
 					while ((rd_size = ds.ReadAtLeast(hdr_buf, 12, false)) != 0)		//*bufからそのまま読み込む
 					{
-						rd_pos += rd_size;
-
 						SerializeRecord rec = new SerializeRecord();
 
 						rec.hdr.SetBytes(hdr_buf);
 
-						// Check Record Type
-						if (rec.hdr.type < 65 || rec.hdr.type > 66)
+						// Check Record Size and Type
+						if (rd_size < 12 || rec.hdr.type < 65 || rec.hdr.type > 66)
 						{
 							ret = -1;
 							break;
@@ -293,22 +290,16 @@ namespace JalvoRia.Xlsx
 						if (rec.hdr.len > 0)
 						{
 							rec.data = new byte[rec.hdr.len];
-							if ((rd_size = ds.ReadAtLeast(rec.data, rec.hdr.len, false)) == 0)		//次のパケットをテーブルへ格納
+							if (ds.ReadAtLeast(rec.data, rec.hdr.len, false) != rec.hdr.len)		//次のパケットをテーブルへ格納
 							{
 								ret = -2;
 								break;
 							}
-							rd_pos += rd_size;
 						}
 
 						// Backup copies the data into a new record, so the record built here is
 						// not itself stored. A header with len 0 is stored with an empty data array.
 						Backup(rec.hdr.id, (short)rec.hdr.ext, rec.hdr.len, rec.data, rec.hdr.type);
-
-						if (rd_pos >= size)
-						{
-							break;
-						}
 					}
 				}
 			}
@@ -331,6 +322,7 @@ namespace JalvoRia.Xlsx
 
 
 			int ret = 0;
+			int rd_size = 0;
 			byte[] buf;							//データ
 
 			// This variant reads the plain, uncompressed layout written by SaveFile(string). The
@@ -346,15 +338,15 @@ namespace JalvoRia.Xlsx
 				{
 					byte[] hdr_buf = new byte[12];						//レコード情報
 
-					while (ms.Read(hdr_buf, 0, 12) != 0)		//*bufからそのまま読み込む
+					while ((rd_size = ms.Read(hdr_buf, 0, 12)) != 0)		//*bufからそのまま読み込む
 					{
 
 						SerializeRecord rec = new SerializeRecord();
 
 						rec.hdr.SetBytes(hdr_buf);
 
-						// Check Record Type
-						if (rec.hdr.type < 65 || rec.hdr.type > 66)
+						// Check Record Size and Type
+						if (rd_size < 12 || rec.hdr.type < 65 || rec.hdr.type > 66)
 						{
 							ret = -1;
 							break;
@@ -366,7 +358,7 @@ namespace JalvoRia.Xlsx
 						if (rec.hdr.len > 0)
 						{
 							rec.data = new byte[rec.hdr.len];
-							if (ms.Read(rec.data, 0, rec.hdr.len) == 0)       //次のパケットをテーブルへ格納
+							if (ms.Read(rec.data, 0, rec.hdr.len) != rec.hdr.len)       //次のパケットをテーブルへ格納
 							{
 								ret = -2;
 								break;

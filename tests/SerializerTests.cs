@@ -109,10 +109,48 @@ namespace JalvoRia.Xlsx.Tests
 				}
 				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Open))
 				{
-					Assert.Equal(0, loaded.LoadFile(fs, saved.GetSize()));
+					Assert.Equal(0, loaded.LoadFile(fs, (int)fs.Length));
 				}
 			}
 			AssertSameRecords(saved, loaded);
+		}
+
+		[Fact]
+		public void TruncatedRecordFailsToLoad()
+		{
+			// Random bytes do not compress, so the last compressed bytes cut hold the last record's data.
+			byte[] noise = new byte[1000];
+			new Random(1).NextBytes(noise);
+			Serializer saved = ThreeRecords();
+			saved.Backup(5, 1, noise.Length, noise, -1);
+			Serializer loaded = new Serializer();
+			using (TemporaryFile file = new TemporaryFile(null))
+			{
+				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Create))
+				{
+					saved.SaveFile(fs);
+				}
+				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Open))
+				{
+					Assert.Equal(-2, loaded.LoadFile(fs, (int)fs.Length - 10));
+				}
+
+				saved.SaveFile(file.GetFileName());
+				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Open))
+				{
+					fs.SetLength(fs.Length - 1);
+				}
+				Assert.Equal(-2, loaded.LoadFile(file.GetFileName()));
+				Assert.Equal(3, loaded.serializeTable.Count);
+
+				// The third header cut after 5 bytes, behind a record of length 0.
+				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Open))
+				{
+					fs.SetLength(18 + 12 + 5);
+				}
+				Assert.Equal(-1, loaded.LoadFile(file.GetFileName()));
+			}
+			Assert.Equal(2, loaded.serializeTable.Count);
 		}
 	}
 }

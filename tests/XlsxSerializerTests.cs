@@ -49,7 +49,7 @@ namespace JalvoRia.Xlsx.Tests
 				}
 				using (FileStream fs = new FileStream(file.GetFileName(), FileMode.Open))
 				{
-					Assert.Equal(0, restore.LoadFile(fs, backup.GetSize()));
+					Assert.Equal(0, restore.LoadFile(fs, (int)fs.Length));
 				}
 			}
 		}
