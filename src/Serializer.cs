@@ -102,7 +102,7 @@ namespace JalvoRia.Xlsx
 		{
 			// The 12 added per record is the header size, so the total matches what
 			// SaveFile(string) writes. For example, a 100-byte record adds 112.
-			dataSize += (rec.hdr.len + 12);			//保護上、LENとSerializeRecordのサイズ(12)は足しておく
+			dataSize += (rec.hdr.len + SerializeHeader.RECORD_SIZE);			//保護上、LENとSerializeRecordのサイズ(12)は足しておく
 			serializeTable.Add(rec);
 			return 0;
 		}
@@ -266,19 +266,19 @@ namespace JalvoRia.Xlsx
 			{
 				using (DeflateStream ds = new DeflateStream(ms, CompressionMode.Decompress))
 				{
-					byte[] hdr_buf = new byte[12];                           //レコード情報
+					byte[] hdr_buf = new byte[SerializeHeader.RECORD_SIZE];                           //レコード情報
 
 					// Each record is a 12-byte header followed by hdr.len data bytes, in the order
 					// SaveFile(FileStream) wrote them. A header read returning 0 ends the loop at
 					// the end of the decompressed data; a short header or data read is an error.
-					while ((rd_size = ds.ReadAtLeast(hdr_buf, 12, false)) != 0)		//*bufからそのまま読み込む
+					while ((rd_size = ds.ReadAtLeast(hdr_buf, SerializeHeader.RECORD_SIZE, false)) != 0)		//*bufからそのまま読み込む
 					{
 						SerializeRecord rec = new SerializeRecord();
 
 						rec.hdr.SetBytes(hdr_buf);
 
 						// Check Record Size and Type
-						if (rd_size < 12 || rec.hdr.type < 65 || rec.hdr.type > 66)
+						if (rd_size < SerializeHeader.RECORD_SIZE || rec.hdr.type < 65 || rec.hdr.type > 66)
 						{
 							ret = -1;
 							break;
@@ -336,9 +336,9 @@ namespace JalvoRia.Xlsx
 
 				using (MemoryStream ms = new MemoryStream(buf))
 				{
-					byte[] hdr_buf = new byte[12];						//レコード情報
+					byte[] hdr_buf = new byte[SerializeHeader.RECORD_SIZE];						//レコード情報
 
-					while ((rd_size = ms.Read(hdr_buf, 0, 12)) != 0)		//*bufからそのまま読み込む
+					while ((rd_size = ms.Read(hdr_buf, 0, SerializeHeader.RECORD_SIZE)) != 0)		//*bufからそのまま読み込む
 					{
 
 						SerializeRecord rec = new SerializeRecord();
@@ -346,7 +346,7 @@ namespace JalvoRia.Xlsx
 						rec.hdr.SetBytes(hdr_buf);
 
 						// Check Record Size and Type
-						if (rd_size < 12 || rec.hdr.type < 65 || rec.hdr.type > 66)
+						if (rd_size < SerializeHeader.RECORD_SIZE || rec.hdr.type < 65 || rec.hdr.type > 66)
 						{
 							ret = -1;
 							break;
@@ -407,7 +407,7 @@ namespace JalvoRia.Xlsx
 							SerializeRecord rec = this.serializeTable[i];
 
 							// Write Record HEADER
-							gzip.Write(rec.hdr.GetBytes(), 0, 12);
+							gzip.Write(rec.hdr.GetBytes(), 0, SerializeHeader.RECORD_SIZE);
 
 							// Write Record DATA
 							if (rec.hdr.len != 0)
@@ -458,7 +458,7 @@ namespace JalvoRia.Xlsx
 							SerializeRecord rec = this.serializeTable[i];
 
 							// Write Record HEADER
-							mos.Write(rec.hdr.GetBytes(), 0, 12);
+							mos.Write(rec.hdr.GetBytes(), 0, SerializeHeader.RECORD_SIZE);
 
 							// Write Record DATA
 							if (rec.hdr.len != 0)
