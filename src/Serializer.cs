@@ -398,7 +398,7 @@ namespace JalvoRia.Xlsx
 			using (MemoryStream mos = new MemoryStream())
 			{
 				// 圧縮ストリームにして出力
-				using (DeflateStream gzip = new DeflateStream(mos, CompressionMode.Compress, true))
+				using (DeflateStream ds = new DeflateStream(mos, CompressionMode.Compress, true))
 				{
 					try
 					{
@@ -407,12 +407,12 @@ namespace JalvoRia.Xlsx
 							SerializeRecord rec = this.serializeTable[i];
 
 							// Write Record HEADER
-							gzip.Write(rec.hdr.GetBytes(), 0, SerializeHeader.RECORD_SIZE);
+							ds.Write(rec.hdr.GetBytes(), 0, SerializeHeader.RECORD_SIZE);
 
 							// Write Record DATA
 							if (rec.hdr.len != 0)
 							{
-								gzip.Write(rec.data, 0, rec.hdr.len);
+								ds.Write(rec.data, 0, rec.hdr.len);
 							}
 						}
 					}
